@@ -1,4 +1,3 @@
-using NFeUtiliDadesXML;
 using System.Xml.Serialization;
 using nfse_cta;
 

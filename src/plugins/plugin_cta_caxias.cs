@@ -570,11 +570,7 @@ namespace plugins
                 dtXML = DateTime.Now.ToString("yyyy") + "-" + DateTime.Now.ToString("MM") + "-" + DateTime.Now.ToString("dd") + "T" +
                     DateTime.Now.ToString("hh") + ":" + DateTime.Now.ToString("mm") + ":" + DateTime.Now.ToString("ss");
             }
-            else
-            {
-                dtXML = dtXML.Substring(6, 4) + "-" + dtXML.Substring(3, 2) + "-" + dtXML.Substring(0, 2) + "T" +
-                    dtXML.Substring(11);
-            }
+            // senão a data do RPS já foi gravada em lotes como yyyy-MM-ddTHH:mm:ss
             dest.dtEmissao = dtXML;
 
             nfse_cta_can.cs.TNota valorTNE;

@@ -39,4 +39,12 @@ namespace nfse_cta_can.cs
 
         public string token;
     }
+
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.ctaconsult.com/nfse")]
+    public enum TNota
+    {
+
+        [System.Xml.Serialization.XmlEnumAttribute("1")]
+        Item1,
+    }
 }

@@ -16,4 +16,15 @@ namespace nfse_cta_can_cabecalho.cs
 
         public TAmb ambiente;
     }
+
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.ctaconsult.com/nfse")]
+    public enum TAmb
+    {
+
+        [System.Xml.Serialization.XmlEnumAttribute("1")]
+        Item1,
+
+        [System.Xml.Serialization.XmlEnumAttribute("2")]
+        Item2,
+    }
 }
