@@ -255,9 +255,9 @@ namespace plugins
 
                         respostalinx = respostalinx +
                         "<MensagemRetorno>" +
-                        "<Codigo>" + coderro +
+                        "<Codigo>" + System.Security.SecurityElement.Escape(coderro) +
                         "</Codigo>" +
-                        "<Mensagem>" + descerro +
+                        "<Mensagem>" + System.Security.SecurityElement.Escape(descerro) +
                         "</Mensagem>" +
                         "</MensagemRetorno>";
                     }
@@ -268,7 +268,8 @@ namespace plugins
 
                 // 2017/03/02 - Evitar que número RPS seja duplicado caso a prefeitura caia no rollback interno e não gravar o lote
                 //              simular que deu certo o envio o que gravará os arquivos RPS e consequentemente não duplicará os RPS quando a prefeitura voltar a funcionar
-                string chavescta = envio.ComplementoRps[0].IdentificacaoRps.Serie + "." + envio.ComplementoRps[0].IdentificacaoRps.Numero;
+                nfsetipos.tcIdentificacaoRps idchave = envio.ComplementoRps != null ? envio.ComplementoRps[0].IdentificacaoRps : envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps;
+                string chavescta = idchave.Serie + "." + idchave.Numero;
                 resposta = @"<EnviarLoteRpsResposta xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"" xmlns=""http://www.abrasf.org.br/nfse.xsd"">" +
                     "<NumeroLote>" + envio.EnviarLoteRpsEnvio.LoteRps.NumeroLote +
                     "</NumeroLote><DataRecebimento>" + envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("yyyy-MM-ddTHH:mm:ss") +
@@ -617,7 +618,7 @@ namespace plugins
 
             dest.codigoMunicipio = RetornaDescTXT(orig.ComplementoLote.NomeMunicipioPrestador, "Municipioscta.txt");
 
-            string dtTemp = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString();
+            string dtTemp = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 
             if (dtTemp.Contains("aaaa"))
             {
@@ -714,7 +715,7 @@ namespace plugins
 
                 string sCodMunTomador = ""; // Campo incluído para buscar na tag <ComplementoRps> 
                 if (orig.ComplementoRps == null) { Log.WriteLine("ERRO: xml sem tag <ComplementoRps>"); }
-                for (int j = 0; j < orig.ComplementoRps.Length; j++)
+                for (int j = 0; orig.ComplementoRps != null && j < orig.ComplementoRps.Length; j++)
                 {
                     nfsetipos.tcIdentificacaoRps tcIdpaux = orig.ComplementoRps[j].IdentificacaoRps;
                     if (tcIdpaux.Numero.Equals(rps.IdentificacaoRps.Numero) && tcIdpaux.Serie.Equals(rps.IdentificacaoRps.Serie) && tcIdpaux.Tipo == rps.IdentificacaoRps.Tipo)
@@ -790,7 +791,7 @@ namespace plugins
             nfsetipos.tcIdentificacaoRps tcIdp;
             nfsetipos.tcIdentificacaoRps tcIdr = rps.IdentificacaoRps;
 
-            for (int j = 0; j < cmpRps.Length; j++)
+            for (int j = 0; cmpRps != null && j < cmpRps.Length; j++)
             {
                 tcIdp = cmpRps[j].IdentificacaoRps;
                 if (tcIdp.Numero.Equals(tcIdr.Numero) && tcIdp.Serie.Equals(tcIdr.Serie) && tcIdp.Tipo.Equals(tcIdr.Tipo))
@@ -837,7 +838,7 @@ namespace plugins
             if (vlr.ValorPis > 0 || vlr.ValorCofins > 0 || vlr.ValorInss > 0 || vlr.ValorIr > 0 || vlr.ValorCsll > 0)
             {
                 imposto[] tmpimposto = new imposto[6];
-                decimal dValorTot = dest.detalhamentoNota.itensServico[0].valorTotal - dest.deducoes.valor;
+                decimal dValorTot = dest.detalhamentoNota.itensServico.First(it => it != null).valorTotal - dest.deducoes.valor;
 
                 for (int i = 1; i <= 5; i++)
                 {
@@ -1012,6 +1013,9 @@ namespace plugins
         // Função que grava o arquivo retorno de consulta lote com erro de envio da nota, após a documentação sair
         private void GravaRetornoConsultarLote(string resposta, string chave)
         {
+            if (!Directory.Exists("lotes"))
+                Directory.CreateDirectory("lotes");
+
             StreamWriter arqlinx = new StreamWriter("lotes\\" + chave);
 
             arqlinx.WriteLine(resposta);
@@ -1160,6 +1164,7 @@ namespace plugins
                     ddd = null;
                     telefone = null;
                     Log.WriteLine("Erro na conversão string para número do Telefone! Verificar o campo 'Telefone' do Prestador ou do Tomador");
+                    return;
                 }
 
                 if (valor.Length <= 8)
@@ -1182,23 +1187,25 @@ namespace plugins
             string codret = "";
             try
             {
-                StreamReader txtlinx = new StreamReader(arq);
-                string teste = "";
-                while ((teste = txtlinx.ReadLine()) != null)
+                using (StreamReader txtlinx = new StreamReader(arq))
                 {
-                    string[] stringSeparators = teste.Split('-');
-
-                    if (stringSeparators[0].ToLower() == cod.ToLower())
+                    string teste = "";
+                    while ((teste = txtlinx.ReadLine()) != null)
                     {
-                        codret = stringSeparators[1];
-                        break;
-                    }
+                        string[] stringSeparators = teste.Split('-');
 
-                    // Situação por TOP quando o código não bate conforme casas decimais por rotina realizada antes
-                    // Ex.: código 177050706 Descrição CX SAO CRISTOVAO -> RS
-                    if (stringSeparators[0].ToLower().StartsWith(cod.ToLower()))
-                    {
-                        codret = stringSeparators[1];
+                        if (stringSeparators[0].ToLower() == cod.ToLower())
+                        {
+                            codret = stringSeparators[1];
+                            break;
+                        }
+
+                        // Situação por TOP quando o código não bate conforme casas decimais por rotina realizada antes
+                        // Ex.: código 177050706 Descrição CX SAO CRISTOVAO -> RS
+                        if (cod.Length > 0 && stringSeparators[0].ToLower().StartsWith(cod.ToLower()))
+                        {
+                            codret = stringSeparators[1];
+                        }
                     }
                 }
                 if (codret.Equals("") || codret == null)
@@ -1210,6 +1217,8 @@ namespace plugins
             catch (Exception e)
             {
                 Log.WriteLine("ERRO: Arquivo não encontrado. " + e.ToString());
+                if (e is IOException || e is UnauthorizedAccessException)
+                    throw;
             }
             return codret;
         }
@@ -1220,16 +1229,18 @@ namespace plugins
             string codret = "";
             try
             {
-                StreamReader txtlinx = new StreamReader(arq);
-                string teste = "";
-                while ((teste = txtlinx.ReadLine()) != null)
+                using (StreamReader txtlinx = new StreamReader(arq))
                 {
-                    string[] stringSeparators = teste.Split('-');
-
-                    if (stringSeparators[1].Equals(cod.ToString()))
+                    string teste = "";
+                    while ((teste = txtlinx.ReadLine()) != null)
                     {
-                        codret = stringSeparators[0];
-                        break;
+                        string[] stringSeparators = teste.Split('-');
+
+                        if (stringSeparators[1].Equals(cod.ToString()))
+                        {
+                            codret = stringSeparators[0];
+                            break;
+                        }
                     }
                 }
                 if (codret.Equals("") || codret == null)
@@ -1301,8 +1312,8 @@ namespace plugins
 
                     foreach(XmlNode nod in erros)
                     {
-                        msg = msg + "<MensagemRetorno><Codigo>" + nod.ChildNodes.Item(0).InnerText + 
-                                "</Codigo><Mensagem>" + nod.ChildNodes.Item(1).InnerText + "</Mensagem></MensagemRetorno>";
+                        msg = msg + "<MensagemRetorno><Codigo>" + System.Security.SecurityElement.Escape(nod.ChildNodes.Item(0).InnerText) + 
+                                "</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(nod.ChildNodes.Item(1).InnerText) + "</Mensagem></MensagemRetorno>";
                     }
 
 

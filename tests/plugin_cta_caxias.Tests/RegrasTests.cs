@@ -22,6 +22,8 @@ namespace plugin_cta_caxias.Tests
         {
             nfsetipos.BeltaroEnviarLoteRpsEnvio lote = Lote("201");
             lote.ComplementoLote.NomeMunicipioPrestador = "TIMON"; // município que o serviço não atende
+            if (Directory.Exists("lotes"))
+                Directory.Delete("lotes", true); // a recusa do primeiro lote cria a pasta lotes
 
             Assert.Equal("A.201", Valor(Envia(lote), "Protocolo"));
 
@@ -160,7 +162,7 @@ namespace plugin_cta_caxias.Tests
         {
             Assert.Equal("0757", plugin.RetornaDescTXT("Caxias", "Municipioscta.txt"));
             Assert.Equal("Desenvolvimento de programas de computador sob encomenda", plugin.RetornaDescTXT("62015", "CodAtividadecta.txt"));
-            Assert.Equal("", plugin.RetornaDescTXT("0101", "naoexiste.txt"));
+            Assert.Throws<FileNotFoundException>(() => plugin.RetornaDescTXT("0101", "naoexiste.txt"));
         }
 
         [Fact]
