@@ -147,7 +147,7 @@ namespace plugins
 
             if (url.StartsWith("https"))
             {
-                s1.ClientCertificates.Add((X509Certificate)certificado);
+                s1.ClientCertificates.Add(certificado);
             }
 
             var retorno = s1.executar(cabecalhoXML, vEnvioString);
@@ -507,7 +507,7 @@ namespace plugins
 
             if (url.StartsWith("https"))
             {
-                s1.ClientCertificates.Add((X509Certificate)certificado);
+                s1.ClientCertificates.Add(certificado);
             }
 
             var retorno = s1.executar(cabecalhoXML, vEnvioString);
@@ -574,9 +574,7 @@ namespace plugins
             // senão a data do RPS já foi gravada em lotes como yyyy-MM-ddTHH:mm:ss
             dest.dtEmissao = dtXML;
 
-            nfse_cta_can.cs.TNota valorTNE;
-            valorTNE = nfse_cta_can.cs.TNota.Item1;
-            dest.numeroNota = valorTNE;
+            dest.numeroNota = nfse_cta_can.cs.TNota.Item1;
 
             return dest;
         }
@@ -812,12 +810,12 @@ namespace plugins
                 if (tcIds.Numero.Equals(tcIdr.Numero) && tcIds.Serie.Equals(tcIdr.Serie) && tcIds.Tipo.Equals(tcIdr.Tipo))
                 {
                     aitens[i] = new item();
-                    aitens[i].tributavel = destTBoolean1;                        // [ev:C02]
+                    aitens[i].tributavel = destTBoolean1;
 
-                    aitens[i].descricao = vserv[i].Servico.Discriminacao;      // [ev:C04]
-                    aitens[i].quantidade = vserv[i].Quantidade.ToString("N4").Replace(",", ".");        // [ev:C05]
-                    aitens[i].valorUnitario = Convert.ToDecimal(vserv[i].ValorUnitario.ToString("N2"));      // [ev:C06]
-                    aitens[i].valorTotal = Convert.ToDecimal((vserv[i].ValorUnitario * vserv[i].Quantidade).ToString("N2")); // [ev:C06]
+                    aitens[i].descricao = vserv[i].Servico.Discriminacao;
+                    aitens[i].quantidade = vserv[i].Quantidade.ToString("N4").Replace(",", ".");
+                    aitens[i].valorUnitario = Convert.ToDecimal(vserv[i].ValorUnitario.ToString("N2"));
+                    aitens[i].valorTotal = Convert.ToDecimal((vserv[i].ValorUnitario * vserv[i].Quantidade).ToString("N2"));
                     aitens[i].nItem = (i + 1).ToString();
                     valortotal += aitens[i].valorTotal;
                 }
@@ -1040,7 +1038,7 @@ namespace plugins
             catch (Exception e)
             {
 
-                return retorno = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" +
+                return "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" +
                     "<Situacao>3</Situacao><ListaMensagemRetorno>" +
                     "<MensagemRetorno><Codigo>99</Codigo><Mensagem>Arquivo " + auxarq +
                     " não encontrado na pasta lotes!</Mensagem><Correcao>" + e.Message + "</Correcao></MensagemRetorno>" +
@@ -1183,11 +1181,10 @@ namespace plugins
 
         public string RetornaDescTXT(string cod, string nomeArq)
         {
-            string arq = nomeArq;
             string codret = "";
             try
             {
-                using (StreamReader txtlinx = new StreamReader(arq))
+                using (StreamReader txtlinx = new StreamReader(nomeArq))
                 {
                     string teste = "";
                     while ((teste = txtlinx.ReadLine()) != null)
@@ -1210,7 +1207,7 @@ namespace plugins
                 }
                 if (codret.Equals("") || codret == null)
                 {
-                    Log.WriteLine("Não foi encontrado o Código: " + cod + "  no arquivo " + arq + ".");
+                    Log.WriteLine("Não foi encontrado o Código: " + cod + "  no arquivo " + nomeArq + ".");
                 }
 
             }
@@ -1225,11 +1222,10 @@ namespace plugins
 
         public string RetornaCodTXT(int cod, string nomeArq)
         {
-            string arq = nomeArq;
             string codret = "";
             try
             {
-                using (StreamReader txtlinx = new StreamReader(arq))
+                using (StreamReader txtlinx = new StreamReader(nomeArq))
                 {
                     string teste = "";
                     while ((teste = txtlinx.ReadLine()) != null)
