@@ -137,20 +137,20 @@ namespace plugins
 
             #region Chamada do Webservice, e retorno da msg
 
-            proxy_cta.RecepcaoNFSeService s1 = new proxy_cta.RecepcaoNFSeService();
+            proxy_cta.RecepcaoNFSeService servico = new proxy_cta.RecepcaoNFSeService();
 
-            s1.Url = configuraUrl(url, "RecepcaoNFSePort?wsdl");
-            Log.WriteLine("url = " + s1.Url);
+            servico.Url = configuraUrl(url, "RecepcaoNFSePort?wsdl");
+            Log.WriteLine("url = " + servico.Url);
 
             ServicePointManager.Expect100Continue = false;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
 
             if (url.StartsWith("https"))
             {
-                s1.ClientCertificates.Add(certificado);
+                servico.ClientCertificates.Add(certificado);
             }
 
-            var retorno = s1.executar(cabecalhoXML, vEnvioString);
+            var retorno = servico.executar(cabecalhoXML, vEnvioString);
 
             Log.WriteLine("RESPOSTA\r\n" + retorno);
 
@@ -497,20 +497,20 @@ namespace plugins
 
             #region Chamada do Webservice, e retorno da msg
 
-            proxy_can.CancelamentoNFSeService s1 = new proxy_can.CancelamentoNFSeService();
+            proxy_can.CancelamentoNFSeService servico = new proxy_can.CancelamentoNFSeService();
 
-            s1.Url = configuraUrl(url, "CancelamentoNFSePort?wsdl");
-            Log.WriteLine("url = " + s1.Url);
+            servico.Url = configuraUrl(url, "CancelamentoNFSePort?wsdl");
+            Log.WriteLine("url = " + servico.Url);
 
             ServicePointManager.Expect100Continue = false;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
 
             if (url.StartsWith("https"))
             {
-                s1.ClientCertificates.Add(certificado);
+                servico.ClientCertificates.Add(certificado);
             }
 
-            var retorno = s1.executar(cabecalhoXML, vEnvioString);
+            var retorno = servico.executar(cabecalhoXML, vEnvioString);
 
             Log.WriteLine("RESPOSTA\r\n" + retorno);
 
@@ -1186,22 +1186,22 @@ namespace plugins
             {
                 using (StreamReader txtlinx = new StreamReader(nomeArq))
                 {
-                    string teste = "";
-                    while ((teste = txtlinx.ReadLine()) != null)
+                    string linha = "";
+                    while ((linha = txtlinx.ReadLine()) != null)
                     {
-                        string[] stringSeparators = teste.Split('-');
+                        string[] campos = linha.Split('-');
 
-                        if (stringSeparators[0].ToLower() == cod.ToLower())
+                        if (campos[0].ToLower() == cod.ToLower())
                         {
-                            codret = stringSeparators[1];
+                            codret = campos[1];
                             break;
                         }
 
                         // Situação por TOP quando o código não bate conforme casas decimais por rotina realizada antes
                         // Ex.: código 177050706 Descrição CX SAO CRISTOVAO -> RS
-                        if (cod.Length > 0 && stringSeparators[0].ToLower().StartsWith(cod.ToLower()))
+                        if (cod.Length > 0 && campos[0].ToLower().StartsWith(cod.ToLower()))
                         {
-                            codret = stringSeparators[1];
+                            codret = campos[1];
                         }
                     }
                 }
@@ -1227,14 +1227,14 @@ namespace plugins
             {
                 using (StreamReader txtlinx = new StreamReader(nomeArq))
                 {
-                    string teste = "";
-                    while ((teste = txtlinx.ReadLine()) != null)
+                    string linha = "";
+                    while ((linha = txtlinx.ReadLine()) != null)
                     {
-                        string[] stringSeparators = teste.Split('-');
+                        string[] campos = linha.Split('-');
 
-                        if (stringSeparators[1].Equals(cod.ToString()))
+                        if (campos[1].Equals(cod.ToString()))
                         {
-                            codret = stringSeparators[0];
+                            codret = campos[0];
                             break;
                         }
                     }
